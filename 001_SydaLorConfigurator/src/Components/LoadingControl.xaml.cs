@@ -1,0 +1,59 @@
+namespace SydaLorConfigurator.Components
+{
+    using Microsoft.Win32;
+    using System;
+    using System.Threading.Tasks;
+    using System.Windows;
+    using System.Windows.Controls;
+    using SydaLorConfigurator.Observables;
+    using BrilaVan.Data;
+
+    public partial class LoadingControl : UserControl, ITabControl
+    {
+        private CustomerManager customerManager_;
+        private ITabControlLisener observable_;
+
+        public LoadingControl()
+        {
+            InitializeComponent();
+        }
+
+        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        {
+            customerManager_ = customerManager;
+            observable_ = observable;
+
+            // Login failures arrive through this handler, not through the result of EnsureLogin.
+            customerManager_.OnError += OnError;
+        }
+
+        public async Task<bool> OnActivate(TabState state)
+        {
+            // On success the settings tab opens at once; on failure this tab stays up showing
+            // whatever error the handler received.
+            var isLoggedIn = await customerManager_.EnsureLogin();
+            if (isLoggedIn)
+            {
+                ShowError("");
+                observable_.OnOk(TabState.SETTINGS);
+            }
+            return isLoggedIn;
+        }
+
+        private void OnError(string errorCode, string errorMessage)
+        {
+            var uiErrorMessage = ConvertErrorMessage(errorCode, errorMessage);
+            ShowError(uiErrorMessage);
+        }
+
+        public void ShowError(string error)
+        {
+            IDC_TEXT_BLOCK_ERROR.Text = error;
+        }
+
+        public string ConvertErrorMessage(string errorCode, string rawErrorMessage)
+        {
+            return rawErrorMessage;
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using BrilaVan.Data;
+using SydaLorConfigurator.Observables;
+using System;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+
+namespace SydaLorConfigurator.Components
+{
+    /// <summary>
+    /// Interaction logic for VerificationControl.xaml
+    /// </summary>
+    public partial class VerificationControl : UserControl, ITabControl
+    {
+        public VerificationControl()
+        {
+            InitializeComponent();
+        }
+
+        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        {
+            customerManager_ = customerManager;
+            customerManager_.OnError += OnError;
+            observable_ = observable;
+        }
+
+        public async Task<bool> OnActivate(TabState state)
+        {
+            state_ = state;
+            if (state == TabState.RESET_PASSWORD)
+            {
+                IDC_TEXT_BLOCK_MESSAGE.Text = "Please check your email and click on the password reset link!";
+            }
+            // The call returns true at all times; the Task.Run exists only to fit the async
+            // signature.
+            return await Task.Run(() =>
+            {
+                return true;
+            });
+        }
+
+        private async void OnOk(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // This login takes no customer argument, so it relies on the state already held by the
+            // manager from the sign-up step.
+            if (await customerManager_.Login())
+            {
+                ShowError("");
+                // A successful login always moves the wizard to SETTINGS, whatever state this tab
+                // was activated with.
+                observable_.OnOk(TabState.SETTINGS);
+            }
+        }
+
+        private void OnError(String errorCode, String errorMessage)
+        {
+            // Errors are shown only while the listener reports this tab as active, because the
+            // manager's OnError event also fires for the other tabs.
+            if (observable_.IsActiveTab())
+            {
+                ShowError(ConvertErrorMessage(errorCode, errorMessage));
+            }
+        }
+
+        public void ShowError(string error)
+        {
+            IDC_TEXT_BLOCK_ERROR.Text = error;
+        }
+
+        public string ConvertErrorMessage(string errorCode, string rawErrorMessage)
+        {
+            return rawErrorMessage;
+        }
+
+        TabState state_ = TabState.VERIFY_EMAIL;
+        private CustomerManager customerManager_;
+        private ITabControlLisener observable_;
+    }
+}

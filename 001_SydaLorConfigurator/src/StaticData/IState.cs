@@ -1,0 +1,11 @@
+namespace SydaLorConfigurator.StaticData
+{
+    public interface IState
+    {
+        /// <summary>
+        /// Short state code paired with its full State name.
+        /// </summary>
+        string Code { get; }
+        string State { get; }
+    }
+}

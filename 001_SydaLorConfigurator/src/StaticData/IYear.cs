@@ -1,0 +1,10 @@
+namespace SydaLorConfigurator.StaticData
+{
+    public interface IYear
+    {
+        /// <summary>
+        /// Calendar year value, for example 2030.
+        /// </summary>
+        int Year { get; }
+    }
+}

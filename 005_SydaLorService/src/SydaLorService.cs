@@ -1,0 +1,68 @@
+using BrilaVan.Logger;
+using SoundMonitor;
+using System.ServiceProcess;
+
+namespace SydaLorService
+{
+    public class SydaLorService : ServiceBase
+    {
+        private Controller controller;
+        private static readonly ILogger log = LoggerFactory.Create("SydaLorService");
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Starts true so a resume event arriving before OnStart never restarts the controller.
+        /// </summary>
+        private bool manuallyStoped = true;
+
+        public SydaLorService()
+        {
+            InitializeComponent();
+
+            controller = new Controller();
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            // Cleared before starting, so later resume events restart the controller.
+            manuallyStoped = false;
+            controller.AsyncStart();
+        }
+
+        protected override async void OnStop()
+        {
+            await controller.AsyncStop();
+            manuallyStoped = true;
+        }
+
+        protected override bool OnPowerEvent(PowerBroadcastStatus status)
+        {
+            if (!manuallyStoped)
+            {
+                // Only the two resume statuses restart; suspend and other statuses are ignored.
+                if (status == PowerBroadcastStatus.ResumeSuspend || status == PowerBroadcastStatus.ResumeAutomatic)
+                {
+                    controller.AsyncRestart();
+                }
+            }
+
+            // True accepts every power event, including suspend queries.
+            return true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            this.ServiceName = "DalraTra";
+        }
+    }
+}
