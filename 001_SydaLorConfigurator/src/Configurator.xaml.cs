@@ -215,7 +215,8 @@ namespace SydaLorConfigurator
 
             /// <summary>
             /// Every successful auth step leads to the alerts tab; OK from alerts ends the dialog.
-            /// OnFinished throws if no handler is attached.
+            /// A reset request leads from login to verification, and from there to sign-up, where the
+            /// new password is set. OnFinished throws if no handler is attached.
             /// </summary>
             public void OnOk(string tabId, TabState state)
             {
@@ -232,12 +233,26 @@ namespace SydaLorConfigurator
                 else if (tabId == TAB_VERIFICATION_NAME)
                 {
                     CollapseTab(TAB_VERIFICATION_NAME);
-                    SetActiveTab(TAB_ALERTS_NAME, TabState.SETTINGS);
+                    if (state == TabState.RESET_PASSWORD)
+                    {
+                        SetActiveTab(TAB_SIGN_UP_NAME, TabState.RESET_PASSWORD);
+                    }
+                    else
+                    {
+                        SetActiveTab(TAB_ALERTS_NAME, TabState.SETTINGS);
+                    }
                 }
                 else if (tabId == TAB_LOGIN_NAME)
                 {
                     CollapseTab(TAB_LOGIN_NAME);
-                    SetActiveTab(TAB_ALERTS_NAME, TabState.SETTINGS);
+                    if (state == TabState.RESET_PASSWORD)
+                    {
+                        SetActiveTab(TAB_VERIFICATION_NAME, TabState.RESET_PASSWORD);
+                    }
+                    else
+                    {
+                        SetActiveTab(TAB_ALERTS_NAME, TabState.SETTINGS);
+                    }
                 }
                 else if (tabId == TAB_ALERTS_NAME)
                 {

@@ -6,7 +6,7 @@ namespace SydaLorConfigurator
 {
     class TORRETOServiceController
     {
-        private const string SERVICE_NAME                  = "SellaDexService";
+        private const string SERVICE_NAME                  = "DalraTra";
         private const int    SERVICE_STATUS_WAIT_TIMEOUT   = 1000 * 10;
 
         /// <summary>

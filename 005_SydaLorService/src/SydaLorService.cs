@@ -17,6 +17,8 @@ namespace SydaLorService
 
         public SydaLorService()
         {
+            // The appenders come from the service's App.config.
+            log4net.Config.XmlConfigurator.Configure();
             InitializeComponent();
 
             controller = new Controller();
@@ -63,6 +65,7 @@ namespace SydaLorService
         {
             components = new System.ComponentModel.Container();
             this.ServiceName = "DalraTra";
+            this.CanHandlePowerEvent = true;
         }
     }
 }

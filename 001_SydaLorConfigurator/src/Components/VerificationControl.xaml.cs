@@ -40,14 +40,14 @@ namespace SydaLorConfigurator.Components
 
         private async void OnOk(object sender, System.Windows.RoutedEventArgs e)
         {
-            // This login takes no customer argument, so it relies on the state already held by the
+            // After a reset request the new password is set next, so no login is tried. Otherwise this
+            // login takes no customer argument, so it relies on the state already held by the
             // manager from the sign-up step.
-            if (await customerManager_.Login())
+            if (state_ == TabState.RESET_PASSWORD || await customerManager_.Login())
             {
                 ShowError("");
-                // A successful login always moves the wizard to SETTINGS, whatever state this tab
-                // was activated with.
-                observable_.OnOk(TabState.SETTINGS);
+                // A successful login moves the wizard to SETTINGS.
+                observable_.OnOk(state_ == TabState.RESET_PASSWORD ? TabState.RESET_PASSWORD : TabState.SETTINGS);
             }
         }
 

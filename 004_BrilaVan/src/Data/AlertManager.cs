@@ -40,10 +40,14 @@ namespace BrilaVan.Data
             customerManager = CustomerManager.Instance;
         }
 
+        /// <summary>
+        /// Takes the live CustomerManager first: the controller disposes the last one when it stops.
+        /// </summary>
         public async void Login()
         {
             try
             {
+                customerManager = CustomerManager.Instance;
                 await customerManager.Login();
             }
             catch (Exception e)

@@ -482,6 +482,10 @@ namespace BrilaVan.Data
 
             this.serviceManager = new Rest.ServiceManager();
             this.customerService.OnError += OnServiceError;
+            this.monitorService.OnError += OnServiceError;
+            this.alertTypeService.OnError += OnServiceError;
+            this.carrierService.OnError += OnServiceError;
+            this.alertService.OnError += OnServiceError;
         }
 
         private void OnServiceError(String errorCode, String error)

@@ -10,6 +10,12 @@ namespace BrilaVan.Data
         string password {get; set;}
     }
 
+    /// <summary>
+    /// A customer signing up or in: its password is the stored, encrypted one.
+    /// </summary>
+    public interface ICustomer : ICustomerConfig {
+    }
+
     public interface ICarrier {
 
         string id {get;set;}

@@ -1,7 +1,5 @@
 using Microsoft.CSharp.RuntimeBinder;
 using BrilaVan.Data;
-using BrilaVan.Exceptions;
-using BrilaVan.Util;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -110,7 +110,8 @@ namespace BrilaVan.Rest
         /// <param name="customer">유저정보</param>
         public async Task<bool> SetPassword(ICustomer customer)
         {
-            HttpContent content = new StringContent(Json.Encode(customer), Encoding.UTF8, "application/json");
+            // Sends the decrypted password, as Login does, so that the next login matches it.
+            HttpContent content = new StringContent(Json.Encode(new CustomerConfig(customer.email, DecryptStringAES(customer.password, customer.email))), Encoding.UTF8, "application/json");
 
             HttpResponseMessage response = await httpClient.PostAsync(BASE_URL + "/customers/reset-password", content);
 
