@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BrilaVan.Data;
+using SoundMonitor;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("Server")]
+    public class SoundMonitorTests
+    {
+        private readonly ServerFixture server;
+
+        public SoundMonitorTests(ServerFixture fixture)
+        {
+            server = fixture;
+        }
+
+        private static int[] ListenerProcesses()
+        {
+            return Directory.GetDirectories("/proc")
+                .Select(folder => Path.GetFileName(folder))
+                .Where(name => name.All(char.IsDigit))
+                .Where(name =>
+                {
+                    try
+                    {
+                        return File.ReadAllText("/proc/" + name + "/cmdline").Contains("wave2cloud.exe");
+                    }
+                    catch (IOException)
+                    {
+                        return false;
+                    }
+                })
+                .Select(int.Parse).ToArray();
+        }
+
+        [Fact]
+        public async Task ControllerRelaysTheListenersEventsAcrossARestartAndStopsIt()
+        {
+            CustomerManager manager = await server.SignedIn(ServerFixture.NewEmail());
+            IMonitor monitor = await server.CreateMonitor(manager, true, 3);
+            string data = BrilaVan.Utils.StringUtils.Wave2CloudDataPath();
+            File.WriteAllText(Path.Combine(data, "glass.wav"), "RIFF glass");
+            File.WriteAllText(Path.Combine(data, "events.txt"), "HEARTBEAT\nEVENT_RESULT:1,soiId:3,soiName:" + monitor.id + ",score:0.7,audio:glass.wav\n");
+            Environment.SetEnvironmentVariable("WAVE2CLOUD_EVENTS", Path.Combine(data, "events.txt"));
+            Environment.SetEnvironmentVariable("ZEROMQ_PORT", ServerFixture.FreePort().ToString());
+            // The service starts from configs.json alone.
+            CustomerManager.DisposeInstance();
+
+            var controller = new Controller();
+            controller.Start();
+            ServerFixture.WaitFor(() => server.Alerts("\"" + monitor.id + "\"").Count == 1, "the first alert");
+            Assert.True(controller.IsRunning());
+
+            controller.AsyncRestart();
+            ServerFixture.WaitFor(() => server.Alerts("\"" + monitor.id + "\"").Count == 2, "the alert after the restart", 60);
+            Assert.Single(ListenerProcesses());
+            string token = CustomerManager.Instance.AccessToken;
+
+            controller.Stop();
+            controller.WaitFinished();
+
+            Assert.False(controller.IsRunning());
+            Assert.Empty(ListenerProcesses());
+            var answer = await server.Http.GetAsync(server.Url + "/api/carriers?access_token=" + token);
+            Assert.Equal(401, (int)answer.StatusCode);
+        }
+
+        [Fact]
+        public async Task AlertManagerKeepsOnlyTheItemsThatItReads()
+        {
+            CustomerManager manager = await server.SignedIn(ServerFixture.NewEmail());
+            IMonitor monitor = await server.CreateMonitor(manager, false, 3);
+            var alertManager = new AlertManager();
+
+            // No file given: dropped.
+            alertManager.ReceiveAlertData("EVENT_RESULT:1,soiId:3,soiName:" + monitor.id + "-nofile");
+            // A name and a score before any soiId, and an item with two colons, are skipped.
+            alertManager.ReceiveAlertData("EVENT_RESULT:1,soiName:early,score:0.5,soiId:3,soiName:" + monitor.id + ",camera0:a:b,audio:a.wav,ooiId:7,ooiName:cat");
+
+            ServerFixture.WaitFor(() => server.Alerts("\"" + monitor.id + "\"").Count == 1, "the alert");
+            Assert.Empty(server.Alerts(monitor.id + "-nofile"));
+            dynamic alert = System.Web.Helpers.Json.Decode(server.Alerts("\"" + monitor.id + "\"")[0]);
+            Assert.Equal(1, (int)alert.soundOfInterests.Length);
+            Assert.Equal(0.0, (double)alert.soundOfInterests[0].score);
+            Assert.Equal("cat", (string)alert.objectOfInterests[0].ooiName);
+            Assert.Null(alert.audioUrl);
+            Assert.Null(alert.camera0Url);
+        }
+    }
+}
