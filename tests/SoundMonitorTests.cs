@@ -1,8 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using BrilaVan.Data;
+using NetMQ;
+using NetMQ.Sockets;
 using SoundMonitor;
 using Xunit;
 
@@ -67,6 +71,35 @@ namespace Backend.Tests
             Assert.Empty(ListenerProcesses());
             var answer = await server.Http.GetAsync(server.Url + "/api/carriers?access_token=" + token);
             Assert.Equal(401, (int)answer.StatusCode);
+        }
+
+        [Fact]
+        public void AlertListenerCountsTheMessagesFromTheListenerUntilItStops()
+        {
+            server.NewManager();
+            string endpoint = "tcp://127.0.0.1:" + ServerFixture.FreePort();
+            Environment.SetEnvironmentVariable("ZEROMQ_PORT", endpoint.Split(':').Last());
+            IAlertListener listener = AlertListenerFactory.Create();
+            listener.Start();
+
+            using (var other = new DealerSocket())
+            using (var soundListener = new DealerSocket())
+            {
+                other.Options.Identity = Encoding.UTF8.GetBytes("Other");
+                other.Connect(endpoint);
+                other.SendFrame("EVENT_RESULT:1");
+                soundListener.Options.Identity = Encoding.UTF8.GetBytes("AlertListener");
+                soundListener.Connect(endpoint);
+                soundListener.SendFrame("HEARTBEAT");
+                soundListener.SendFrame("EVENT_RESULT:1");
+
+                ServerFixture.WaitFor(() => listener.TotalAlertCount() == 2, "two messages");
+                Thread.Sleep(500);
+                Assert.Equal(2, listener.TotalAlertCount());
+            }
+
+            listener.Stop();
+            listener.WaitFinished();
         }
 
         [Fact]
