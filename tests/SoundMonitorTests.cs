@@ -51,6 +51,8 @@ namespace Backend.Tests
             File.WriteAllText(Path.Combine(data, "events.txt"), "HEARTBEAT\nEVENT_RESULT:1,soiId:3,soiName:" + monitor.id + ",score:0.7,audio:glass.wav\n");
             Environment.SetEnvironmentVariable("WAVE2CLOUD_EVENTS", Path.Combine(data, "events.txt"));
             Environment.SetEnvironmentVariable("ZEROMQ_PORT", ServerFixture.FreePort().ToString());
+            // wave2cloud.exe is built beside the tests.
+            Environment.SetEnvironmentVariable("WAVE2CLOUD_PATH", AppDomain.CurrentDomain.BaseDirectory);
             // The service starts from configs.json alone.
             CustomerManager.DisposeInstance();
 

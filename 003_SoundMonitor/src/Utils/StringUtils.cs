@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Utils
 {
@@ -12,7 +13,7 @@ namespace Utils
             string path = Environment.GetEnvironmentVariable("WAVE2CLOUD_PATH");
             if (string.IsNullOrEmpty(path))
             {
-                path = AppDomain.CurrentDomain.BaseDirectory;
+                path = Path.GetDirectoryName(typeof(StringUtils).Assembly.Location);
             }
             return path.TrimEnd('/', '\\');
         }
