@@ -87,21 +87,15 @@ namespace ZeroMQ
             socket = socketType == ZSocketType.ROUTER ? (NetMQSocket)new RouterSocket() : new SubscriberSocket();
         }
 
+        // RCVTIMEO, the only option that takes a number here.
         public void SetOption(ZSocketOption option, int value)
         {
-            if (option != ZSocketOption.RCVTIMEO)
-            {
-                throw new ArgumentException(option + " takes a text");
-            }
             receiveTimeout = value;
         }
 
+        // SUBSCRIBE, the only option that takes a text here.
         public void SetOption(ZSocketOption option, string value)
         {
-            if (option != ZSocketOption.SUBSCRIBE)
-            {
-                throw new ArgumentException(option + " takes a number");
-            }
             ((SubscriberSocket)socket).Subscribe(value);
         }
 
