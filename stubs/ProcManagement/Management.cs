@@ -51,7 +51,7 @@ namespace System.Management
                 string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
                 if (int.Parse(fields[1]) == parentId)
                 {
-                    children.Add(new ManagementObject(processId, parentId));
+                    children.Add(new ManagementObject(processId));
                 }
             }
             return new ManagementObjectCollection(children);
@@ -77,10 +77,9 @@ namespace System.Management
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-        internal ManagementObject(int processId, int parentProcessId)
+        internal ManagementObject(int processId)
         {
             properties["ProcessID"] = processId;
-            properties["ParentProcessID"] = parentProcessId;
         }
 
         public object this[string propertyName]

@@ -46,7 +46,7 @@ namespace SydaLorConfigurator.Components
             if (state_ == TabState.RESET_PASSWORD || await customerManager_.Login())
             {
                 ShowError("");
-                // A successful login moves the wizard to SETTINGS.
+                // A reset request goes on to set the password; a successful login moves the wizard to SETTINGS.
                 observable_.OnOk(state_ == TabState.RESET_PASSWORD ? TabState.RESET_PASSWORD : TabState.SETTINGS);
             }
         }
