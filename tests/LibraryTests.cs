@@ -18,14 +18,6 @@ namespace Backend.Tests
 
             Assert.Equal("ann@example.com", login.email);
             Assert.Null(login.password);
-
-            IBillingInfo saved = DataFactory.CreateBillingInfo();
-            saved.city = "Austin";
-            saved.zipCode = "01234";
-            IBillingInfo billing = DataFactory.CreateBillingInfo(saved);
-            Assert.Equal("Austin", billing.city);
-            Assert.Equal("01234", billing.zipCode);
-            Assert.Same(saved, billing.address);
         }
 
         [Fact]

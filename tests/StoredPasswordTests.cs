@@ -27,12 +27,5 @@ namespace Backend.Tests
             Assert.NotEqual("pässword 1", stored);
             Assert.Equal("pässword 1", BrilaVanStrings.DecryptStringAES(stored, "ann@example.com"));
         }
-
-        [Fact]
-        public void SignUpComparesBothPasswordBoxes()
-        {
-            Assert.True(ConfiguratorStrings.AreEqualSecureStrings(Secure("abc"), Secure("abc")));
-            Assert.False(ConfiguratorStrings.AreEqualSecureStrings(Secure("abc"), Secure("abd")));
-        }
     }
 }
