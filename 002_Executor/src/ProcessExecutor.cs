@@ -61,12 +61,21 @@ namespace Executor
         // stop the process
         public bool Stop()
         {
-            if (process != null)
+            // Read once: the run thread clears the field when the process ends.
+            var running = process;
+            if (running != null)
             {
-                // Kills descendants first so children are not left running once the parent is
-                // gone.
-                KillProcessAndChildrens(process.Id);
-                return true;
+                try
+                {
+                    // Kills descendants first so children are not left running once the parent is
+                    // gone.
+                    KillProcessAndChildrens(running.Id);
+                    return true;
+                }
+                catch (InvalidOperationException)
+                {
+                    // the run thread closed the process meanwhile
+                }
             }
             return false;
         }
@@ -74,13 +83,21 @@ namespace Executor
         // interact with the program
         public bool Input(String inputData)
         {
-            if(process != null)
+            // Read once: the run thread clears the field when the process ends.
+            var running = process;
+            if(running != null)
             {
-                // Throws if called before process.Start completes, because the input stream is not
-                // yet open.
-                process.StandardInput.WriteLine(inputData);
-                process.StandardInput.Flush();
-                return true;
+                try
+                {
+                    running.StandardInput.WriteLine(inputData);
+                    running.StandardInput.Flush();
+                    return true;
+                }
+                catch (InvalidOperationException)
+                {
+                    // the input stream is not open before process.Start completes, nor once the run
+                    // thread has closed the process
+                }
             }
             return false;
         }
@@ -136,26 +153,31 @@ namespace Executor
         {
             // Parent ids can be reused by unrelated processes after the parent exits, so a late
             // call may match them.
-            ManagementObjectSearcher processSearcher = new ManagementObjectSearcher
-              ("Select * From Win32_Process Where ParentProcessID=" + pid);
-
-            ManagementObjectCollection processCollection = processSearcher.Get();
-
-            if (processCollection != null)
+            using (ManagementObjectSearcher processSearcher = new ManagementObjectSearcher
+              ("Select * From Win32_Process Where ParentProcessID=" + pid))
+            using (ManagementObjectCollection processCollection = processSearcher.Get())
             {
-                foreach (ManagementObject mo in processCollection)
+                if (processCollection != null)
                 {
-                    // Recurses depth-first; each level issues its own WMI query.
-                    KillProcessAndChildrens(Convert.ToInt32(mo["ProcessID"]));
+                    foreach (ManagementObject mo in processCollection)
+                    {
+                        using (mo)
+                        {
+                            // Recurses depth-first; each level issues its own WMI query.
+                            KillProcessAndChildrens(Convert.ToInt32(mo["ProcessID"]));
+                        }
+                    }
                 }
             }
 
             try
             {
-                Process proc = Process.GetProcessById(pid);
-                if (!proc.HasExited)
+                using (Process proc = Process.GetProcessById(pid))
                 {
-                    proc.Kill();
+                    if (!proc.HasExited)
+                    {
+                        proc.Kill();
+                    }
                 }
             }
             catch (ArgumentException)

@@ -1,6 +1,6 @@
 // Stand-in for the System.Management members that ProcessExecutor calls, for where the OS is not Windows
 // (Mono's System.Management throws NotImplementedException): it answers
-// "Select * From Win32_Process Where ParentProcessID=N" from /proc.
+// "Select * From Win32_Process Where ParentProcessID=N" from /proc. Its objects hold no handle: Dispose has nothing to release.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex QUERY = new Regex(@"^Select \* From Win32_Process Where ParentProcessID\s*=\s*(\d+)$", RegexOptions.IgnoreCase);
 
@@ -56,9 +56,13 @@ namespace System.Management
             }
             return new ManagementObjectCollection(children);
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -71,9 +75,13 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
@@ -85,6 +93,10 @@ namespace System.Management
         public object this[string propertyName]
         {
             get { return properties[propertyName]; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
