@@ -12,35 +12,37 @@ namespace SydaLorConfigurator
         /// <summary>
         /// Stops and restarts the service when it is running, otherwise only starts it. Each wait
         /// allows up to 10 seconds (1000 * 10 ms); WaitForStatus throws on timeout, so the task
-        /// faults rather than returning false.
+        /// faults rather than returning false. The controller's service handle is released once
+        /// the waits are over.
         /// </summary>
         public static async Task<bool> RestartService()
         {
-            var controller = new ServiceController(SERVICE_NAME, Environment.MachineName);
-
-            // Status is read once here; if the service changes state before the task runs, Start
-            // on a running service throws.
-            if (controller.Status == ServiceControllerStatus.Running)
+            using (var controller = new ServiceController(SERVICE_NAME, Environment.MachineName))
             {
-                // The blocking Stop/Start and status waits run on a pool thread so the caller's UI
-                // thread stays responsive.
-                return await Task.Run<bool>(() =>
+                // Status is read once here; if the service changes state before the task runs, Start
+                // on a running service throws.
+                if (controller.Status == ServiceControllerStatus.Running)
                 {
-                    controller.Stop();
-                    controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(SERVICE_STATUS_WAIT_TIMEOUT));
-                    controller.Start();
-                    controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(SERVICE_STATUS_WAIT_TIMEOUT));
-                    return true;
-                });
-            }
-            else
-            {
-                return await Task.Run<bool>(() =>
+                    // The blocking Stop/Start and status waits run on a pool thread so the caller's UI
+                    // thread stays responsive.
+                    return await Task.Run<bool>(() =>
+                    {
+                        controller.Stop();
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(SERVICE_STATUS_WAIT_TIMEOUT));
+                        controller.Start();
+                        controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(SERVICE_STATUS_WAIT_TIMEOUT));
+                        return true;
+                    });
+                }
+                else
                 {
-                    controller.Start();
-                    controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(SERVICE_STATUS_WAIT_TIMEOUT));
-                    return true;
-                });
+                    return await Task.Run<bool>(() =>
+                    {
+                        controller.Start();
+                        controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(SERVICE_STATUS_WAIT_TIMEOUT));
+                        return true;
+                    });
+                }
             }
         }
     }

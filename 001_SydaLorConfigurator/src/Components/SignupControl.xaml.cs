@@ -23,8 +23,8 @@ namespace SydaLorConfigurator.Components
         {
             customerManager_ = customerManager;
             observable_ = observable;
-            // Every SignupControl subscribes to the manager's shared OnError event, so errors
-            // raised by any caller are shown here too.
+            // Every SignupControl subscribes to the manager's shared OnError event; OnError shows
+            // only the errors raised while this tab is active.
             customerManager_.OnError += OnError;
 
             customer_ = DataFactory.CreateCustomer(customerManager.Customer);
@@ -34,11 +34,14 @@ namespace SydaLorConfigurator.Components
         public async Task<bool> OnActivate(TabState state)
         {
             state_ = state;
-            // The button label is changed only for RESET_PASSWORD and never set back, so a later
-            // SIGN_UP activation keeps "Reset password".
+            // The button label follows the state, so a later SIGN_UP activation shows "Sign up" again.
             if (state == TabState.RESET_PASSWORD)
             {
                 IDC_BUTTON_OK.Content = "Reset password";
+            }
+            else
+            {
+                IDC_BUTTON_OK.Content = "Sign up";
             }
 
             return await Task.Run(() =>
@@ -136,6 +139,12 @@ namespace SydaLorConfigurator.Components
 
         private void OnError(String errorCode, String errorMessage)
         {
+            // Every tab subscribes to the same manager, so only the visible tab shows the error.
+            if (!observable_.IsActiveTab())
+            {
+                return;
+            }
+
             string error = ConvertErrorMessage(errorCode, errorMessage);
             ShowError(error);
             // When the e-mail already exists, the typed address is copied to the manager's
