@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using BrilaVan.Data;
 using Xunit;
@@ -52,6 +55,12 @@ namespace Backend.Tests
             manager = CustomerManager.Instance;
             Assert.True(await manager.EnsureLogin());
             Assert.NotEmpty(manager.AccessToken);
+
+            // A configs.json that can't be read fails every call, never handing on a manager half made.
+            File.WriteAllText(Path.Combine(BrilaVan.Utils.StringUtils.Wave2CloudDataPath(), "configs.json"), "not json");
+            CustomerManager.DisposeInstance();
+            Assert.ThrowsAny<Exception>(() => CustomerManager.Instance);
+            Assert.ThrowsAny<Exception>(() => CustomerManager.Instance);
         }
 
         [Fact]
@@ -140,8 +149,12 @@ namespace Backend.Tests
             File.WriteAllText(Path.Combine(BrilaVan.Utils.StringUtils.Wave2CloudDataPath(), "bark.wav"), "RIFF bark");
             var alertManager = new AlertManager();
 
+            // The score reads the same where the machine's culture writes decimals with a comma.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             alertManager.ReceiveAlertData("EVENT_RESULT:1,soiId:4,soiName:" + monitor.id + "-dropped,score:0.9,audio:bark.wav");
             alertManager.ReceiveAlertData("EVENT_RESULT:1,soiId:3,soiName:" + monitor.id + "-taken,score:0.9,audio:bark.wav");
+            Thread.CurrentThread.CurrentCulture = culture;
 
             ServerFixture.WaitFor(() => server.Alerts(monitor.id + "-taken").Count == 1, "the alert");
             Assert.Empty(server.Alerts(monitor.id + "-dropped"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -69,16 +70,23 @@ namespace BrilaVan.Data
         }
 
         /// <summary>
-        /// Async void: exceptions from parsing, such as a non-numeric soiId or score, are not
-        /// caught here and do not reach the caller.
+        /// Async void: exceptions from parsing, such as a non-numeric soiId or score, are caught
+        /// and logged here, and the alert is dropped.
         /// </summary>
         public async void ReceiveAlertData(string alertData)
         {
-            AlertFileData alertFileData = new AlertFileData();
-            var alert = ParseAlertData(alertData, alertFileData);
-            if (alert != null)
+            try
             {
-                await PostAlert(alert, alertFileData);
+                AlertFileData alertFileData = new AlertFileData();
+                var alert = ParseAlertData(alertData, alertFileData);
+                if (alert != null)
+                {
+                    await PostAlert(alert, alertFileData);
+                }
+            }
+            catch (Exception e)
+            {
+                log.Warn(e.Message);
             }
         }
 
@@ -188,7 +196,7 @@ namespace BrilaVan.Data
                 else if (ALERT_ITEM_SCORE.Equals(itemName))
                 {
                     if (sounds.Count > 0)
-                    sounds[sounds.Count - 1].score = double.Parse(itemValue);
+                    sounds[sounds.Count - 1].score = double.Parse(itemValue, CultureInfo.InvariantCulture);
                 }
                 else if (ALERT_ITEM_OOI_ID.Equals(itemName))
                 {

@@ -17,7 +17,7 @@ namespace BrilaVan.Data
         private Rest.ServiceManager serviceManager;
         private AuthenticateData authData;
 
-        private static CustomerManager instance;
+        private static volatile CustomerManager instance;
 
         public static CustomerManager Instance
         {
@@ -29,8 +29,10 @@ namespace BrilaVan.Data
                     {
                         if (instance == null)
                         {
-                            instance = new CustomerManager();
-                            instance.Initialize();
+                            // Handed on only once initialized, so no caller gets a manager half made.
+                            var created = new CustomerManager();
+                            created.Initialize();
+                            instance = created;
                         }
                     }
                 }

@@ -17,10 +17,13 @@ namespace BrilaVan.Data
         }
 
         /// <summary>
-        /// Only the id is copied from the config; upload flag and type lists keep their defaults.
+        /// Copies the id, the upload flag and the type lists from the config.
         /// </summary>
         public Monitor(IMonitorConfig config) {
             id = config.id;
+            enableUploadData = config.enableUploadData;
+            enabledAlertTypes = new List<int>(config.enabledAlertTypes);
+            enabledObjectTypes = new List<int>(config.enabledObjectTypes);
         }
  
        // Monitor configurations

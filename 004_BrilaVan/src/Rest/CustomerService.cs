@@ -35,9 +35,8 @@ namespace BrilaVan.Rest
             await HandleResponse(response, error =>
             {
                 int statusCode = error.statusCode;
-                // IndexOf > 0 only matches when the email appears after the first character of the
-                // server message, so an email at position 0 falls through to SIGNUP_FAILED.
-                return ((string)error.message).IndexOf(customer.email) > 0
+                // The email anywhere in the server message, at its start too, means it is taken.
+                return ((string)error.message).IndexOf(customer.email) >= 0
                     ? "SIGNUP_FAILED_EMAIL_EXIST"
                     : "SIGNUP_FAILED";
             });

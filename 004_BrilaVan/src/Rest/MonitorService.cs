@@ -70,7 +70,7 @@ namespace BrilaVan.Rest
                 IMonitor monitor = new Monitor();
 
                 dynamic recievedMonitor = await HandleResponse(response,
-                    error => "MONITOR_SAVE_FAILED");
+                    error => "MONITOR_RETRIEVE_FAILED");
 
                 if (response.IsSuccessStatusCode)
                 {
