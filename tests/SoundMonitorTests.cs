@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -41,8 +42,35 @@ namespace Backend.Tests
                 .Select(int.Parse).ToArray();
         }
 
-        [Fact]
-        public async Task ControllerRelaysTheListenersEventsAcrossARestartAndStopsIt()
+        /// <summary>
+        /// Runs the code in a Mono process of its own, as the service runs, where an exception that nothing catches ends
+        /// the process (the test host lets such exceptions pass), and gives its exit code.
+        /// </summary>
+        private static int RunInMono(string code)
+        {
+            string file = Path.Combine(BrilaVan.Utils.StringUtils.Wave2CloudDataPath(), "run.csx");
+            File.WriteAllText(file, code + "\nSystem.Threading.Thread.Sleep(500);\n");
+            var start = new ProcessStartInfo("csharp", "-r:BrilaVan.dll -r:SoundMonitor.dll \"" + file + "\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+            };
+            using (Process mono = Process.Start(start))
+            {
+                bool ended = mono.WaitForExit(30000);
+                if (!ended)
+                {
+                    mono.Kill();
+                }
+                Assert.True(ended, "Timed out waiting for " + code);
+                return mono.ExitCode;
+            }
+        }
+
+        /// <summary>
+        /// A signed-in customer whose monitor takes sound type 3, and a listener stand-in that sends one detection of it.
+        /// </summary>
+        private async Task<IMonitor> MonitorAndListener()
         {
             CustomerManager manager = await server.SignedIn(ServerFixture.NewEmail());
             IMonitor monitor = await server.CreateMonitor(manager, true, 3);
@@ -55,6 +83,45 @@ namespace Backend.Tests
             Environment.SetEnvironmentVariable("WAVE2CLOUD_PATH", AppDomain.CurrentDomain.BaseDirectory);
             // The service starts from configs.json alone.
             CustomerManager.DisposeInstance();
+            return monitor;
+        }
+
+        /// <summary>
+        /// The service as Windows drives it.
+        /// </summary>
+        private class Service : SydaLorService.SydaLorService
+        {
+            public void Begin()
+            {
+                OnStart(new string[0]);
+            }
+
+            public void End()
+            {
+                OnStop();
+            }
+        }
+
+        [Fact]
+        public async Task ServiceRelaysTheListenersEventsAndHasEndedTheListenerWhenItsStopReturns()
+        {
+            IMonitor monitor = await MonitorAndListener();
+
+            var service = new Service();
+            service.Begin();
+            ServerFixture.WaitFor(() => server.Alerts("\"" + monitor.id + "\"").Count == 1, "the alert");
+            string token = CustomerManager.Instance.AccessToken;
+            service.End();
+
+            Assert.Empty(ListenerProcesses());
+            var answer = await server.Http.GetAsync(server.Url + "/api/carriers?access_token=" + token);
+            Assert.Equal(401, (int)answer.StatusCode);
+        }
+
+        [Fact]
+        public async Task ControllerRelaysTheListenersEventsAcrossARestartAndStopsIt()
+        {
+            IMonitor monitor = await MonitorAndListener();
 
             var controller = new Controller();
             controller.Start();
@@ -102,6 +169,10 @@ namespace Backend.Tests
 
             listener.Stop();
             listener.WaitFinished();
+
+            // A stop right after the start ends the listener all the same.
+            Assert.Equal(0, RunInMono("var listener = SoundMonitor.AlertListenerFactory.Create();\n" +
+                "for (int i = 0; i < 10; i++) { listener.Start(); listener.Stop(); listener.WaitFinished(); }"));
         }
 
         [Fact]
@@ -113,6 +184,8 @@ namespace Backend.Tests
 
             // No file given: dropped.
             alertManager.ReceiveAlertData("EVENT_RESULT:1,soiId:3,soiName:" + monitor.id + "-nofile");
+            // A number that is not one: dropped, and the program goes on.
+            Assert.Equal(0, RunInMono("new BrilaVan.Data.AlertManager().ReceiveAlertData(\"EVENT_RESULT:1,soiId:three,audio:a.wav\");"));
             // A name and a score before any soiId, and an item with two colons, are skipped.
             alertManager.ReceiveAlertData("EVENT_RESULT:1,soiName:early,score:0.5,soiId:3,soiName:" + monitor.id + ",camera0:a:b,audio:a.wav,ooiId:7,ooiName:cat");
 

@@ -65,10 +65,11 @@ namespace SoundMonitor
                 ZEROMQ_PORT = "5556";
             }
 
-            // The count starts at 1 and the worker adds one, so the loop runs while the count is
-            // above 1. Stop drops it back to 1, and the worker's own final signal releases
-            // WaitFinished.
+            // The count starts at 1 and one is added for the worker before it starts, so the loop
+            // runs while the count is above 1, even when Stop comes before the worker's first line.
+            // Stop drops it back to 1, and the worker's own final signal releases WaitFinished.
             countDown = new CountdownEvent(1);
+            countDown.AddCount();
             Thread zeroThread = new Thread(InitializeZeroMQ);
             zeroThread.Start();
         }
@@ -85,7 +86,6 @@ namespace SoundMonitor
         private void InitializeZeroMQ()
         {
             string endpoint = string.Format(END_POINT_FORMAT, ZEROMQ_PORT);
-            countDown.AddCount();
             try
             {
                 using (var context = new ZContext())

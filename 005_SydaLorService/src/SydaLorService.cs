@@ -31,9 +31,13 @@ namespace SydaLorService
             controller.AsyncStart();
         }
 
-        protected override async void OnStop()
+        /// <summary>
+        /// Returns once the controller has stopped, so the service is reported stopped only then,
+        /// and a failure reaches the service control manager.
+        /// </summary>
+        protected override void OnStop()
         {
-            await controller.AsyncStop();
+            controller.AsyncStop().Wait();
             manuallyStoped = true;
         }
 

@@ -71,9 +71,12 @@ namespace SoundMonitor.Data
                 return false;
             }
 
-            // This replaces the end time rather than taking the maximum, so a new event that ends
-            // earlier shortens the stored one.
-            currentEvent.EndTime = newEvent.EndTime;
+            // The later end time is kept, so a new event that ends earlier never shortens the
+            // stored one.
+            if (newEvent.EndTime > currentEvent.EndTime)
+            {
+                currentEvent.EndTime = newEvent.EndTime;
+            }
 
             return true;
         }
