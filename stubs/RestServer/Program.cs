@@ -1,4 +1,4 @@
-// Stand-in for the product's REST server, which cannot be had here: only the calls that 004_BrilaVan's
+// Stand-in for the product's REST server, which cannot be had here: only the calls that BrilaVan's
 // services make, kept in memory. Mails are not sent: the links that they would hold are printed.
 // Start: dotnet run --project stubs/RestServer -- --urls http://127.0.0.1:3000
 using System.Text.Json.Nodes;
