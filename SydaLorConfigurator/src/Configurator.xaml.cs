@@ -83,7 +83,7 @@ namespace SydaLorConfigurator
         /// SelectionChanged bubbles up from nested selectors such as combo boxes, so only single
         /// selections raised by the TabControl itself update the active tab.
         /// </summary>
-        private void OnTablItemChanged(object sender, SelectionChangedEventArgs e)
+        private void OnTabItemChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e != null && e.AddedItems.Count == 1)
             {
@@ -124,7 +124,7 @@ namespace SydaLorConfigurator
             /// Gives each control a callback bound to its own tab id, so a control never needs to
             /// know which tab holds it.
             /// </summary>
-            private class TabControlListener : ITabControlLisener
+            private class TabControlListener : ITabControlListener
             {
                 public TabControlListener(TabController controller, string tabId)
                 {

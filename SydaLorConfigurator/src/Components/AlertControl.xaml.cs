@@ -14,7 +14,7 @@ namespace SydaLorConfigurator.Components
     public partial class AlertControl : UserControl, ITabControl
     {
         private CustomerManager customerManager_;
-        private ITabControlLisener observable_;
+        private ITabControlListener listener_;
 
         private MonitorObservable monitor_ = new MonitorObservable();
 
@@ -242,11 +242,11 @@ namespace SydaLorConfigurator.Components
             IDC_CHECKBOX_UPLOAD_DATA.DataContext = monitor_;
         }
 
-        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        public void Initialize(CustomerManager customerManager, ITabControlListener listener)
         {
             customerManager_ = customerManager;
             customerManager_.OnError += OnError;
-            observable_ = observable;
+            listener_ = listener;
         }
 
         public async Task<bool> OnActivate(TabState state)
@@ -336,7 +336,7 @@ namespace SydaLorConfigurator.Components
                 ShowError("");
                 if (await RestartService())
                 {
-                    observable_.OnOk(TabState.FINISH);
+                    listener_.OnOk(TabState.FINISH);
                 }
             }
         }
@@ -379,7 +379,7 @@ namespace SydaLorConfigurator.Components
         private void OnError(string errorCode, string errorMessage)
         {
             // Every tab subscribes to the same manager, so only the visible tab shows the error.
-            if (observable_.IsActiveTab())
+            if (listener_.IsActiveTab())
             {
                 var uiErrorMessage = ConvertErrorMessage(errorCode, errorMessage);
                 ShowError(uiErrorMessage);

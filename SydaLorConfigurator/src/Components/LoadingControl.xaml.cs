@@ -11,17 +11,17 @@ namespace SydaLorConfigurator.Components
     public partial class LoadingControl : UserControl, ITabControl
     {
         private CustomerManager customerManager_;
-        private ITabControlLisener observable_;
+        private ITabControlListener listener_;
 
         public LoadingControl()
         {
             InitializeComponent();
         }
 
-        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        public void Initialize(CustomerManager customerManager, ITabControlListener listener)
         {
             customerManager_ = customerManager;
-            observable_ = observable;
+            listener_ = listener;
 
             // Login failures arrive through this handler, not through the result of EnsureLogin.
             customerManager_.OnError += OnError;
@@ -35,7 +35,7 @@ namespace SydaLorConfigurator.Components
             if (isLoggedIn)
             {
                 ShowError("");
-                observable_.OnOk(TabState.SETTINGS);
+                listener_.OnOk(TabState.SETTINGS);
             }
             return isLoggedIn;
         }

@@ -13,7 +13,7 @@ namespace SydaLorConfigurator.Components
         /// Shared with the other tabs; its OnError event reaches every control that subscribed.
         /// </summary>
         private CustomerManager customerManager_;
-        private ITabControlLisener observable_;
+        private ITabControlListener listener_;
         private CustomerObservable customer_ = new CustomerObservable();
 
         public LoginControl()
@@ -22,10 +22,10 @@ namespace SydaLorConfigurator.Components
             IDC_TEXT_EMAIL.DataContext = customer_;
         }
 
-        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        public void Initialize(CustomerManager customerManager, ITabControlListener listener)
         {
             customerManager_ = customerManager;
-            observable_ = observable;
+            listener_ = listener;
 
             customerManager_.OnError += OnError;
             // Edits go to a copy made from customerManager.Customer, not to the manager's own
@@ -58,7 +58,7 @@ namespace SydaLorConfigurator.Components
             {
                 // Clears any earlier error before moving on to the settings tab.
                 ShowError("");
-                observable_.OnOk(TabState.SETTINGS);
+                listener_.OnOk(TabState.SETTINGS);
             }
         }
 
@@ -67,7 +67,7 @@ namespace SydaLorConfigurator.Components
             if (await ResetPassword())
             {
                 ShowError("");
-                observable_.OnOk(TabState.RESET_PASSWORD);
+                listener_.OnOk(TabState.RESET_PASSWORD);
             }
         }
 
@@ -111,7 +111,7 @@ namespace SydaLorConfigurator.Components
             if ("LOGIN_FAILED_EMAIL_NOT_VERIFIED" == errorCode)
             {
                 // Handle not verified email address error
-                observable_.OnError(errorCode, uiErrorMessage);
+                listener_.OnError(errorCode, uiErrorMessage);
             }
             else
             {

@@ -19,10 +19,10 @@ namespace SydaLorConfigurator.Components
             IDC_TEXT_EMAIL.DataContext = customer_;
         }
 
-        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        public void Initialize(CustomerManager customerManager, ITabControlListener listener)
         {
             customerManager_ = customerManager;
-            observable_ = observable;
+            listener_ = listener;
             // Every SignupControl subscribes to the manager's shared OnError event; OnError shows
             // only the errors raised while this tab is active.
             customerManager_.OnError += OnError;
@@ -55,7 +55,7 @@ namespace SydaLorConfigurator.Components
             if (await Signup())
             {
                 ShowError("");
-                observable_.OnOk(state_);
+                listener_.OnOk(state_);
             }
         }
 
@@ -140,7 +140,7 @@ namespace SydaLorConfigurator.Components
         private void OnError(String errorCode, String errorMessage)
         {
             // Every tab subscribes to the same manager, so only the visible tab shows the error.
-            if (!observable_.IsActiveTab())
+            if (!listener_.IsActiveTab())
             {
                 return;
             }
@@ -153,7 +153,7 @@ namespace SydaLorConfigurator.Components
             {
                 customerManager_.Customer.email = customer_.email;
             }
-            observable_.OnError(errorCode, error);
+            listener_.OnError(errorCode, error);
 
         }
 
@@ -171,7 +171,7 @@ namespace SydaLorConfigurator.Components
         }
 
         private CustomerManager customerManager_;
-        private ITabControlLisener observable_;
+        private ITabControlListener listener_;
 
         private ICustomer customer_ = DataFactory.CreateCustomer();
         private TabState state_ = TabState.SIGN_UP;

@@ -16,11 +16,11 @@ namespace SydaLorConfigurator.Components
             InitializeComponent();
         }
 
-        public void Initialize(CustomerManager customerManager, ITabControlLisener observable)
+        public void Initialize(CustomerManager customerManager, ITabControlListener listener)
         {
             customerManager_ = customerManager;
             customerManager_.OnError += OnError;
-            observable_ = observable;
+            listener_ = listener;
         }
 
         public async Task<bool> OnActivate(TabState state)
@@ -47,7 +47,7 @@ namespace SydaLorConfigurator.Components
             {
                 ShowError("");
                 // A reset request goes on to set the password; a successful login moves the wizard to SETTINGS.
-                observable_.OnOk(state_ == TabState.RESET_PASSWORD ? TabState.RESET_PASSWORD : TabState.SETTINGS);
+                listener_.OnOk(state_ == TabState.RESET_PASSWORD ? TabState.RESET_PASSWORD : TabState.SETTINGS);
             }
         }
 
@@ -55,7 +55,7 @@ namespace SydaLorConfigurator.Components
         {
             // Errors are shown only while the listener reports this tab as active, because the
             // manager's OnError event also fires for the other tabs.
-            if (observable_.IsActiveTab())
+            if (listener_.IsActiveTab())
             {
                 ShowError(ConvertErrorMessage(errorCode, errorMessage));
             }
@@ -73,6 +73,6 @@ namespace SydaLorConfigurator.Components
 
         TabState state_ = TabState.VERIFY_EMAIL;
         private CustomerManager customerManager_;
-        private ITabControlLisener observable_;
+        private ITabControlListener listener_;
     }
 }

@@ -19,7 +19,7 @@ namespace SydaLorConfigurator.Observables
     /// The wizard implements this so a tab can report success with the next state, or report an
     /// error.
     /// </summary>
-    public interface ITabControlLisener
+    public interface ITabControlListener
     {
         bool IsActiveTab();
         void OnOk(TabState state);
@@ -28,7 +28,7 @@ namespace SydaLorConfigurator.Observables
 
     public interface ITabControl
     {
-        void Initialize(CustomerManager customerManager, ITabControlLisener observable);
+        void Initialize(CustomerManager customerManager, ITabControlListener listener);
 
         /// <summary>
         /// Called each time the tab is shown, with the state that picks the wording, for example
