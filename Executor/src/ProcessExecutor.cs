@@ -69,7 +69,7 @@ namespace Executor
                 {
                     // Kills descendants first so children are not left running once the parent is
                     // gone.
-                    KillProcessAndChildrens(running.Id);
+                    KillProcessAndChildren(running.Id);
                     return true;
                 }
                 catch (InvalidOperationException)
@@ -149,7 +149,7 @@ namespace Executor
             }
         }
 
-        void KillProcessAndChildrens(int pid)
+        void KillProcessAndChildren(int pid)
         {
             // Parent ids can be reused by unrelated processes after the parent exits, so a late
             // call may match them.
@@ -164,7 +164,7 @@ namespace Executor
                         using (mo)
                         {
                             // Recurses depth-first; each level issues its own WMI query.
-                            KillProcessAndChildrens(Convert.ToInt32(mo["ProcessID"]));
+                            KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
                         }
                     }
                 }

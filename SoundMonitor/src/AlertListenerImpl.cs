@@ -138,9 +138,9 @@ namespace SoundMonitor
                         log.Debug("ZMQ unbind: " + error.Text);
                     }
                 }
-            } catch (ZException exx)
+            } catch (ZException ex)
             {
-                log.Warn(exx.Message);
+                log.Warn(ex.Message);
             } finally
             {
                 countDown.Signal();

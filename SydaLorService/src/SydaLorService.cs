@@ -13,7 +13,7 @@ namespace SydaLorService
         /// <summary>
         /// Starts true so a resume event arriving before OnStart never restarts the controller.
         /// </summary>
-        private bool manuallyStoped = true;
+        private bool manuallyStopped = true;
 
         public SydaLorService()
         {
@@ -27,7 +27,7 @@ namespace SydaLorService
         protected override void OnStart(string[] args)
         {
             // Cleared before starting, so later resume events restart the controller.
-            manuallyStoped = false;
+            manuallyStopped = false;
             controller.AsyncStart();
         }
 
@@ -38,12 +38,12 @@ namespace SydaLorService
         protected override void OnStop()
         {
             controller.AsyncStop().Wait();
-            manuallyStoped = true;
+            manuallyStopped = true;
         }
 
         protected override bool OnPowerEvent(PowerBroadcastStatus status)
         {
-            if (!manuallyStoped)
+            if (!manuallyStopped)
             {
                 // Only the two resume statuses restart; suspend and other statuses are ignored.
                 if (status == PowerBroadcastStatus.ResumeSuspend || status == PowerBroadcastStatus.ResumeAutomatic)

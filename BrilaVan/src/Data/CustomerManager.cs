@@ -410,7 +410,7 @@ namespace BrilaVan.Data
             }
         }
 
-        public async Task<List<IAlertType>> GetAlertTypes(String alerttypes)
+        public async Task<List<IAlertType>> GetAlertTypes(String category)
         {
             if (this.authData == null)
             {
@@ -420,7 +420,7 @@ namespace BrilaVan.Data
 
             try
             {
-                return await alertTypeService.GetAlertTypes(alerttypes, this.authData.AccessToken);
+                return await alertTypeService.GetAlertTypes(category, this.authData.AccessToken);
             }
             catch (Exception err)
             {

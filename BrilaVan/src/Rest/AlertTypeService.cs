@@ -12,14 +12,14 @@ namespace BrilaVan.Rest
         /// <summary>
         /// Get the alert types from website. 
         /// </summary>
-        /// <param name="alerttypes">Suffix to append to alert types URLs.</param>
+        /// <param name="category">alerttypes or objecttypes: the suffix to append to the URL.</param>
         /// <param name="accessToken">WEbapi access token.</param>
         /// <returns>New list of alert types.</returns>
-        public async Task<List<IAlertType>> GetAlertTypes(string alerttypes, string accessToken)
+        public async Task<List<IAlertType>> GetAlertTypes(string category, string accessToken)
         {
             List<IAlertType> alertTypes = new List<IAlertType>();
 
-            HttpResponseMessage response = await this.httpClient.GetAsync(EnsureAccessToken(BASE_URL + "/" + alerttypes, accessToken));
+            HttpResponseMessage response = await this.httpClient.GetAsync(EnsureAccessToken(BASE_URL + "/" + category, accessToken));
             // The callback maps a failed response to the error key "ALERT_TYPE_RETRIEVE_FAILED";
             // the result is read as a dynamic array, so a missing member fails only at run time.
             var result = await HandleResponse(response, (error) =>

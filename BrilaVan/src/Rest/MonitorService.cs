@@ -22,14 +22,14 @@ namespace BrilaVan.Rest
                 HttpContent content = new StringContent(Json.Encode(monitor), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await httpClient.PostAsync(EnsureAccessToken(BASE_URL + "/monitors", accessToken), content);
 
-                dynamic monitorId = await HandleResponse(response,
+                dynamic createdMonitor = await HandleResponse(response,
                     error => "MONITOR_SAVE_FAILED");
 
                 if (response.IsSuccessStatusCode)
                 {
                     // The new id is read from the parsed response body only on success, so a
                     // failed call returns null instead of touching a missing field.
-                    return monitorId.id;
+                    return createdMonitor.id;
                 }
 
                 return null;
@@ -69,28 +69,28 @@ namespace BrilaVan.Rest
                 // failed load from a blank monitor by the result alone.
                 IMonitor monitor = new Monitor();
 
-                dynamic recievedMonitor = await HandleResponse(response,
+                dynamic receivedMonitor = await HandleResponse(response,
                     error => "MONITOR_RETRIEVE_FAILED");
 
                 if (response.IsSuccessStatusCode)
                 {
-                    monitor.id = recievedMonitor.id;
-                    monitor.active = recievedMonitor.active;
-                    monitor.phone = recievedMonitor.phone;
-                    monitor.email = recievedMonitor.email;
-                    monitor.carrierId = recievedMonitor.carrierId;
-                    monitor.carrierEmail = recievedMonitor.carrierEmail;
-                    monitor.enableUploadData = recievedMonitor.enableUploadData;
+                    monitor.id = receivedMonitor.id;
+                    monitor.active = receivedMonitor.active;
+                    monitor.phone = receivedMonitor.phone;
+                    monitor.email = receivedMonitor.email;
+                    monitor.carrierId = receivedMonitor.carrierId;
+                    monitor.carrierEmail = receivedMonitor.carrierEmail;
+                    monitor.enableUploadData = receivedMonitor.enableUploadData;
                     
                     // The two type lists are appended to, not replaced, on the fresh Monitor.
-                    for (int i = 0; i<recievedMonitor.enabledAlertTypes.Length; i++)
+                    for (int i = 0; i<receivedMonitor.enabledAlertTypes.Length; i++)
                     {
-                        monitor.enabledAlertTypes.Add(recievedMonitor.enabledAlertTypes[i]);
+                        monitor.enabledAlertTypes.Add(receivedMonitor.enabledAlertTypes[i]);
                     }
 
-                    for (int i = 0; i < recievedMonitor.enabledObjectTypes.Length; i++)
+                    for (int i = 0; i < receivedMonitor.enabledObjectTypes.Length; i++)
                     {
-                        monitor.enabledObjectTypes.Add(recievedMonitor.enabledObjectTypes[i]);
+                        monitor.enabledObjectTypes.Add(receivedMonitor.enabledObjectTypes[i]);
                     }
                 }
 

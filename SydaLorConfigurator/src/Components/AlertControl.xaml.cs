@@ -251,7 +251,7 @@ namespace SydaLorConfigurator.Components
 
         public async Task<bool> OnActivate(TabState state)
         {
-            var temp = await customerManager_.GetMonitor();
+            var fetchedMonitor = await customerManager_.GetMonitor();
             // A non-empty list already held by customerManager_.Monitor takes precedence over the
             // fetched one. A null or empty list keeps the fetched value.
             var previousMonitor = customerManager_.Monitor;
@@ -259,15 +259,15 @@ namespace SydaLorConfigurator.Components
             {
                 if (previousMonitor.enabledAlertTypes != null && previousMonitor.enabledAlertTypes.Count > 0)
                 {
-                    temp.enabledAlertTypes = previousMonitor.enabledAlertTypes;
+                    fetchedMonitor.enabledAlertTypes = previousMonitor.enabledAlertTypes;
                 }
 
                 if (previousMonitor.enabledObjectTypes != null && previousMonitor.enabledObjectTypes.Count > 0)
                 {
-                    temp.enabledObjectTypes = previousMonitor.enabledObjectTypes;
+                    fetchedMonitor.enabledObjectTypes = previousMonitor.enabledObjectTypes;
                 }
             }
-            monitor_.Data = temp;
+            monitor_.Data = fetchedMonitor;
 
             if (await GetAlertTypes(AudioTypeDataSource_, monitor_.enabledAlertTypes))
             {
