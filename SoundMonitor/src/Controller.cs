@@ -97,7 +97,7 @@ namespace SoundMonitor
         /// </summary>
         private void StartInternal()
         {
-            CustomerManager customerManager = CustomerManager.Instance;
+            _ = CustomerManager.Instance;
 
 
             // The listener is started before the process, so the queue endpoint is being set up

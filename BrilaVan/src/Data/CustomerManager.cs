@@ -140,9 +140,7 @@ namespace BrilaVan.Data
 
             public String ToJson()
             {
-                var result = new System.Text.StringBuilder();
-                result.Append(Json.Encode(this));
-                return result.ToString();
+                return Json.Encode(this);
             }
         }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.IO;
 
 using System.Web.Helpers;
@@ -75,10 +74,7 @@ namespace BrilaVan.Data
             using (FileStream fileStream =  File.Open(JSON_CONFIG_FILE_PATH, FileMode.Create, FileAccess.Write))
             using (StreamWriter aWriter = new StreamWriter(fileStream))
             {
-                StringBuilder sb = new StringBuilder();
-
-                sb.Append(Json.Encode(events));
-                aWriter.Write(sb.ToString());
+                aWriter.Write(Json.Encode(events));
             }
             // Always returns true; a failed write shows up as an exception, not as false.
             return true;

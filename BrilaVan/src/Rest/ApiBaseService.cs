@@ -39,8 +39,7 @@ namespace BrilaVan.Rest {
         /// "users/5" with token "abc" becomes "users/5?access_token=abc".
         /// </summary>
         protected string EnsureAccessToken(string url, string accessToken) {
-            var accessStr = "?access_token=" + accessToken;
-            return url + accessStr;
+            return url + "?access_token=" + accessToken;
         }
 
 
